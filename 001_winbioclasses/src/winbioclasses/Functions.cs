@@ -115,7 +115,7 @@ namespace winbioclasses
             Types.WINBIO_IDENTITY _winbioidentity = new Types.WINBIO_IDENTITY();
             try
             {
-                if (NativeAPIs.OpenProcessToken(NativeAPIs.GetCurrentProcess(), (uint)(TokenAccessLevels.ReadControl | TokenAccessLevels.Query), out hToken))
+                if (NativeAPIs.OpenProcessToken(NativeAPIs.GetCurrentProcess(), (uint)(TokenAccessLevels.Read | TokenAccessLevels.Query), out hToken))
                 {
                     uint dwBufferSize = 0;
                     WindowsIdentity currentUserIdentity = WindowsIdentity.GetCurrent();

@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.IO;
 using winbioclasses;
-using winbiowrapper.Types;
+using static winbiowrapper.Types;
 
 namespace BioControl
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using BioControl;
-using winbiowrapper.Types;
+using static winbiowrapper.Types;
 
 namespace winbioclasses
 {
