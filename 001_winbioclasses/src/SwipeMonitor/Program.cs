@@ -219,8 +219,9 @@ namespace SwipeMonitor
 
                         evt = (Types.WINBIO_EVENT)Marshal.PtrToStructure(Event, typeof(Types.WINBIO_EVENT));
                         // The Identity is built here so its constructor resolves the SID and
-                        // account name, but the object is not used after this line.
+                        // account name, and MonitorBioEvent hands it to its handlers.
                         Identity id = new Identity(evt.UnclaimedIdentity.Identity, true, Functions.DetermineFingerposfromSubfactor(evt.UnclaimedIdentity.SubFactor), evt.UnclaimedIdentity.UnitId);
+                        RaiseEventMonitor(evt.Type, evt.UnclaimedIdentity.UnitId, evt.UnclaimedIdentity.RejectDetail, (Types.WINBIO_ERRORS)OperationStatus, id, Functions.DetermineFingerposfromSubfactor(evt.UnclaimedIdentity.SubFactor));
                         //If the swipe is successfull set the flag and logon user
                         logged = true;
                         res = WinBioAPIS.WinBioLogonIdentifiedUser(hSession);
