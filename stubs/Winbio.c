@@ -264,11 +264,16 @@ int32_t WinBioLogonIdentifiedUser(HANDLE session)
     return S_OK;
 }
 
+static int present(uint32_t unit)
+{
+    reader_t readers[MAX_READERS];
+    return reader_find(readers, readers_load(readers), unit) != NULL;
+}
+
 int32_t WinBioLockUnit(HANDLE session, uint32_t unit)
 {
     session_t *s = session;
-    reader_t readers[MAX_READERS];
-    if (reader_find(readers, readers_load(readers), unit) == NULL)
+    if (!present(unit))
         return WINBIO_E_INVALID_UNIT;
     s->locked = 1;
     s->locked_unit = unit;
@@ -278,8 +283,7 @@ int32_t WinBioLockUnit(HANDLE session, uint32_t unit)
 int32_t WinBioUnlockUnit(HANDLE session, uint32_t unit)
 {
     session_t *s = session;
-    reader_t readers[MAX_READERS];
-    if (reader_find(readers, readers_load(readers), unit) == NULL)
+    if (!present(unit))
         return WINBIO_E_INVALID_UNIT;
     if (s->locked && s->locked_unit == unit)
         s->locked = 0;
