@@ -49,6 +49,7 @@ HANDLE SetupDiGetClassDevs(const GUID *class_guid, const char *enumerator, HANDL
     set->interface_class = *class_guid;
     if (memcmp(class_guid, &GUID_DEVINTERFACE_BIOMETRIC_READER, sizeof(GUID)) == 0)
         set->count = readers_load(set->readers);
+    stub_log("setupapi", "device information set of %d interfaces", set->count);
     return set;
 }
 

@@ -66,9 +66,11 @@ public class TouchControlTests
         using (StubMachine machine = new StubMachine())
         using (Child program = Start(machine))
         {
+            int counted = program.Count("device information set");
             machine.Write("readers", "");
             using (Child winevent = new Child("winevent", "device-removal"))
                 Assert.Equal(0, winevent.WaitForExit());
+            program.WaitFor("device information set", counted + 1);
             machine.Write("readers", StubMachine.Reader);
             Expect(program, "1", "device-arrival");
         }
