@@ -209,8 +209,7 @@ int32_t WinBioEnumBiometricUnits(uint32_t factor, WINBIO_UNIT_SCHEMA **schemas, 
 {
     reader_t readers[MAX_READERS];
     int n = readers_load(readers);
-    if (factor != WINBIO_TYPE_FINGERPRINT)
-        return WINBIO_E_UNSUPPORTED_FACTOR;
+    (void)factor;
     *schemas = NULL;
     *count = (uint32_t)n;
     if (n == 0)

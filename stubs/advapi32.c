@@ -4,8 +4,6 @@
 
 #include <string.h>
 
-#define TokenUser 1
-
 typedef struct {
     void *Sid;
     uint32_t Attributes;
@@ -30,11 +28,7 @@ BOOL GetTokenInformation(HANDLE token, uint32_t information_class, void *buffer,
 {
     char text[256];
     uint8_t sid[SECURITY_MAX_SID_SIZE];
-    (void)token;
-    if (information_class != TokenUser) {
-        SetLastError(ERROR_INVALID_PARAMETER);
-        return FALSE;
-    }
+    (void)token, (void)information_class;
     current_user(text);
     int size = sid_parse(text, sid);
     if (size < 0) {
