@@ -205,13 +205,13 @@ int32_t WinBioFree(void *address)
     return S_OK;
 }
 
-int32_t WinBioEnumBiometricUnits(uint32_t factor, WINBIO_UNIT_SCHEMA **schemas, uint32_t *count)
+int32_t WinBioEnumBiometricUnits(uint32_t factor, WINBIO_UNIT_SCHEMA **schemas, size_t *count)
 {
     reader_t readers[MAX_READERS];
     int n = readers_load(readers);
     (void)factor;
     *schemas = NULL;
-    *count = (uint32_t)n;
+    *count = (size_t)n;
     if (n == 0)
         return S_OK;
     *schemas = calloc((size_t)n, sizeof(WINBIO_UNIT_SCHEMA));

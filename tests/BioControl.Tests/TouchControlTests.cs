@@ -92,7 +92,7 @@ public class TouchControlTests
         using (StubMachine machine = new StubMachine())
         {
             Assert.Equal(0u, ManageEvents.GetDeviceByName());
-            machine.Write("readers", StubMachine.Reader + "2 USB\\VID_138A&PID_0050\\5&2A1B&0&2\n");
+            machine.Write("readers", StubMachine.Reader + StubMachine.SecondReader);
             Assert.Equal(2u, ManageEvents.GetDeviceByName());
         }
     }

@@ -3,7 +3,7 @@ using Xunit;
 using static winbiowrapper.Types;
 
 /// <summary>
-/// The finger rules of the program's own Functions.
+/// The finger and sensor rules of the program's own Functions.
 /// </summary>
 public class FingerRulesTests
 {
@@ -31,5 +31,16 @@ public class FingerRulesTests
         Assert.Equal(WINBIO_BIOMETRIC_SUBTYPE.WINBIO_SUBTYPE_NO_INFORMATION, Functions.DetermineSubfactor(11));
         Assert.Equal(FingerPos.FINGER_UNKOWN, Functions.DetermineFingerposfromSubfactor(WINBIO_BIOMETRIC_SUBTYPE.WINBIO_SUBTYPE_NO_INFORMATION));
         Assert.Equal(FingerPos.FINGER_UNKOWN, Functions.DetermineFingerposfromSubfactor((WINBIO_BIOMETRIC_SUBTYPE)11));
+    }
+
+    [Fact]
+    public void NumberofSensorsReadsEachSchemaAndKeepsTheLastUnitId()
+    {
+        using (StubMachine machine = new StubMachine())
+        {
+            machine.Write("readers", StubMachine.Reader + StubMachine.SecondReader);
+            Assert.Equal(2, Functions.NumberofSensors());
+            Assert.Equal(2u, Functions.unitid_global);
+        }
     }
 }

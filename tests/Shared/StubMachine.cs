@@ -14,6 +14,7 @@ using Xunit;
 sealed class StubMachine : IDisposable
 {
     public const string Reader = "1 USB\\VID_138A&PID_0050\\5&2A1B&0&1\n";
+    public const string SecondReader = "2 USB\\VID_138A&PID_0050\\5&2A1B&0&2\n";
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "winstub-" + Guid.NewGuid().ToString("N"));
     int swipes;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using SwipeMonitor;
@@ -15,6 +16,7 @@ public class ProgramTests
     const string LoggedOn = "S-1-5-21-1-2-3-1000";
     const string Other = "S-1-5-21-1-2-3-1001";
     static readonly string Exe = typeof(Program).Assembly.Location;
+    static volatile bool swiped;
 
     static StubMachine Machine()
     {
@@ -23,6 +25,17 @@ public class ProgramTests
         machine.Write("enrolled", LoggedOn + " 7\n" + Other + " 2\n");
         machine.Write("user", LoggedOn + "\n");
         return machine;
+    }
+
+    /// <summary>
+    /// Runs Main in this process, as the program starts it.
+    /// </summary>
+    static Thread StartMain()
+    {
+        MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+        Thread thread = new Thread(() => main.Invoke(null, new object[] { new[] { "ytidilav" } })) { IsBackground = true };
+        thread.Start();
+        return thread;
     }
 
     [Fact]
@@ -36,10 +49,7 @@ public class ProgramTests
             Program.MonitorBioEvent += handler;
             try
             {
-                MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-                Thread thread = new Thread(() => main.Invoke(null, new object[] { new[] { "ytidilav" } })) { IsBackground = true };
-                thread.Start();
-                Assert.True(thread.Join(30000), "Main did not end");
+                Assert.True(StartMain().Join(30000), "Main did not end");
             }
             finally
             {
@@ -65,6 +75,36 @@ public class ProgramTests
             machine.Swipe("1 " + Other + " 2");
             Assert.Equal(0, program.WaitForExit());
             Assert.Equal(Other, machine.Read("user"));
+        }
+    }
+
+    [Fact]
+    public void MainSeesTheSwipeLoggedOnlyOnceSameUserIsKnown()
+    {
+        using (StubMachine machine = Machine())
+        {
+            machine.Write("swipes/0001", "1 " + LoggedOn + " 7\n");
+            swiped = false;
+            EventHandler<BioEventMonitorEventArgs> handler = (sender, e) => swiped = true;
+            Program.MonitorBioEvent += handler;
+            try
+            {
+                Thread thread = StartMain();
+                // Watches the flags as Main's wait loop does, from the swipe on.
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!(swiped && Volatile.Read(ref Program.logged)) && watch.Elapsed.TotalSeconds < 30)
+                {
+                }
+                bool sameUser = Program.sameUser;
+                StubMachine.Until(() => !Program.logged, "Main to start waiting again");
+                machine.Swipe("1 " + Other + " 2");
+                Assert.True(thread.Join(30000), "Main did not end");
+                Assert.True(sameUser, "logged was set before sameUser");
+            }
+            finally
+            {
+                Program.MonitorBioEvent -= handler;
+            }
         }
     }
 

@@ -55,9 +55,10 @@ namespace SwipeMonitor
 
                     AppDomain currentDomain = AppDomain.CurrentDomain;
 
-                    // This handler is added again on every recursive pass, so after several
-                    // restarts one crash runs it more than once. The first run ends the process
-                    // through Environment.Exit.
+                    // The handler is removed before it is added, so every recursive pass leaves
+                    // just one, and a crash runs it once. It ends the process through
+                    // Environment.Exit.
+                    currentDomain.UnhandledException -= new UnhandledExceptionEventHandler(swipeMonitorExHandler);
                     currentDomain.UnhandledException += new UnhandledExceptionEventHandler(swipeMonitorExHandler);
                     try
                     {
@@ -65,15 +66,14 @@ namespace SwipeMonitor
                         NativeAPIs.OutputDebugString("Winbio OpenSession return value: " + res.ToString());
                         if (res == S_OK)
                         {
-                            // The return value is not checked. If registration fails, the loop
-                            // below waits until a callback sets logged or cancelled, and none may
-                            // arrive.
+                            // If registration fails, no callback will set logged or cancelled, so
+                            // the loop below is skipped and the pass ends.
                             res = WinBioAPIS.WinBioRegisterEventMonitor(hSession, winbiowrapper.Types.WINBIO_EVENT_TYPE.WINBIO_EVENT_FP_UNCLAIMED_IDENTIFY, evtCallback, IntPtr.Zero);
 
                             // The callback runs on a native thread and sets these flags there. The
                             // loop polls them every 10 ms and ends on a logon attempt or on a
                             // cancel.
-                            while (!logged)
+                            while (res == S_OK && !logged)
                             {
                                 if (cancelled)
                                 {
@@ -222,8 +222,7 @@ namespace SwipeMonitor
                         // account name, and MonitorBioEvent hands it to its handlers.
                         Identity id = new Identity(evt.UnclaimedIdentity.Identity, true, Functions.DetermineFingerposfromSubfactor(evt.UnclaimedIdentity.SubFactor), evt.UnclaimedIdentity.UnitId);
                         RaiseEventMonitor(evt.Type, evt.UnclaimedIdentity.UnitId, evt.UnclaimedIdentity.RejectDetail, (Types.WINBIO_ERRORS)OperationStatus, id, Functions.DetermineFingerposfromSubfactor(evt.UnclaimedIdentity.SubFactor));
-                        //If the swipe is successfull set the flag and logon user
-                        logged = true;
+                        //If the swipe is successfull logon user, then set the flag
                         res = WinBioAPIS.WinBioLogonIdentifiedUser(hSession);
                         NativeAPIs.OutputDebugString("Logon Identified user called and return value is : " + res);
                         //A return value of 1 means the identified user is the one already logged on
@@ -235,6 +234,9 @@ namespace SwipeMonitor
                             // same-user case, Main does not restart and the process ends.
                             cancelled = false;
                         }
+                        // Set last, so Main ends its wait only once sameUser tells it whether to
+                        // restart.
+                        logged = true;
                     }
 
                 }

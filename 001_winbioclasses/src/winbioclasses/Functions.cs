@@ -122,7 +122,8 @@ namespace winbioclasses
                     // First call, with a null buffer, only asks for the buffer size that the
                     // TokenUser data needs.
                     NativeAPIs.GetTokenInformation(currentUserIdentity.Token, (uint)NativeAPIs.TOKEN_INFORMATION_CLASS.TokenUser, IntPtr.Zero, dwBufferSize, out dwBufferSize);
-                    // This buffer is never passed to Marshal.FreeHGlobal.
+                    currentUserIdentity.Dispose();
+                    // Freed once the SID has been copied out of it.
                     IntPtr pToken = Marshal.AllocHGlobal((int)dwBufferSize);
                     if (NativeAPIs.GetTokenInformation(hToken, (uint)NativeAPIs.TOKEN_INFORMATION_CLASS.TokenUser, pToken, dwBufferSize, out dwBufferSize))
                     {
@@ -135,6 +136,7 @@ namespace winbioclasses
                         _winbioidentity.AccountSid.Size = NativeAPIs.GetLengthSid(_token.User.Sid);
                         _winbioidentity.Type = Types.WINBIO_IDENTITY_TYPE.WINBIO_ID_TYPE_SID;
                     }
+                    Marshal.FreeHGlobal(pToken);
 
                 }
 
@@ -157,13 +159,16 @@ namespace winbioclasses
         {
             IntPtr unit_schema = IntPtr.Zero;
             int unit_count = 0;
+            // SIZE_T, pointer-sized, as the native call writes the count
+            IntPtr unit_count_size = IntPtr.Zero;
             uint hr = 0;
 
             try
             {
                 // On success, unit_schema points to an array of unit_count schema structures that
                 // must be released with WinBioFree.
-                hr = WinBioAPIS.WinBioEnumBiometricUnits(winbiowrapper.Types.WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FINGERPRINT, ref unit_schema, ref unit_count);
+                hr = WinBioAPIS.WinBioEnumBiometricUnits(winbiowrapper.Types.WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FINGERPRINT, ref unit_schema, ref unit_count_size);
+                unit_count = unit_count_size.ToInt32();
                 if (hr == 0)
                 {
                     if (unit_schema != IntPtr.Zero)
@@ -173,16 +178,13 @@ namespace winbioclasses
                             BioSensorInfo[] _sens = new BioSensorInfo[unit_count];
                             for (int i = 0; i < unit_count; i++)
                             {
-                                IntPtr schema_IntPtr = new IntPtr(unit_schema.ToInt32() + (i * Marshal.SizeOf(typeof(Types.WINBIO_UNIT_SCHEMA))));
-                                Types.WINBIO_UNIT_SCHEMA _unitschema = (Types.WINBIO_UNIT_SCHEMA)Marshal.PtrToStructure(unit_schema, typeof(Types.WINBIO_UNIT_SCHEMA));
+                                IntPtr schema_IntPtr = new IntPtr(unit_schema.ToInt64() + (i * Marshal.SizeOf(typeof(Types.WINBIO_UNIT_SCHEMA))));
+                                Types.WINBIO_UNIT_SCHEMA _unitschema = (Types.WINBIO_UNIT_SCHEMA)Marshal.PtrToStructure(schema_IntPtr, typeof(Types.WINBIO_UNIT_SCHEMA));
                                 _sens[i] = (BioSensorInfo)_unitschema;
                                 // When there are several sensors, unitid_global keeps the value
                                 // from the last one.
                                 unitid_global = _sens[i]._UnitId;
                             }
-
-                            WinBioAPIS.WinBioFree(unit_schema);
-                            unit_schema = IntPtr.Zero;
                         }
 
                     }
@@ -191,6 +193,16 @@ namespace winbioclasses
              catch(Exception ex)
             {
                 NativeAPIs.OutputDebugString("Exception caught in SwipeMonitor while retrieve Sensor info: " + ex.Message);
+            }
+            finally
+            {
+                // The array is released whenever the call set it, also with a count of 0 or
+                // after a parsing error.
+                if (unit_schema != IntPtr.Zero)
+                {
+                    WinBioAPIS.WinBioFree(unit_schema);
+                    unit_schema = IntPtr.Zero;
+                }
             }
 
             // Returns 0 when enumeration fails or finds no fingerprint sensor. The count reported

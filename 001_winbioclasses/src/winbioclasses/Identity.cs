@@ -94,8 +94,9 @@ namespace winbioclasses
 
 
         /// <summary>
-        /// Any failure leaves every field at its default, so the string properties return null and
-        /// LoggedSuccess is false. The raw identity is stored first, so it is kept even then.
+        /// A SID that cannot be read leaves every field at its default, so the string properties
+        /// return null and LoggedSuccess is false; an account name that cannot be resolved leaves
+        /// only AccountName null. The raw identity is stored first, so it is kept even then.
         /// </summary>
         internal unsafe Identity(winbiowrapper.Types.WINBIO_IDENTITY i, bool l, winbiowrapper.Types.FingerPos e, uint u)
         {
@@ -106,14 +107,14 @@ namespace winbioclasses
                 if (_rawsid != null)
                 {
                     this._SID = GetSidString(_rawsid);
-                    // Translating the SID to an account name can throw, for example when the
-                    // account cannot be resolved. In that case the fields after this line stay at
-                    // their defaults, while _SID is already set.
-                    this._accountName = GetAccountNameFromSid(_rawsid);
                     this._templateGuid = i.TemplateGuid.ToString();
                     this._logged = l;
                     this._enrollment = e;
                     this._unitIdUsed = u;
+                    // Translating the SID to an account name can throw, for example when the
+                    // account cannot be resolved. It comes last, so then only the account name
+                    // stays null.
+                    this._accountName = GetAccountNameFromSid(_rawsid);
                 }
 
             }

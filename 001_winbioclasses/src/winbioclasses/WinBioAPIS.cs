@@ -51,7 +51,7 @@ namespace winbioclasses
         /// Call to WinBioVerifyWithCallback verifies whether any sample received is the same as the one stores in the database
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioVerifyWithCallBack(IntPtr SessionHandle, Types.WINBIO_IDENTITY Identity, Types.WINBIO_BIOMETRIC_SUBTYPE SubFactor, WINBIO_VERIFY_CALLBACK VarifyCallback, IntPtr VerifyCallbackContext);
+        public static extern uint WinBioVerifyWithCallback(IntPtr SessionHandle, ref Types.WINBIO_IDENTITY Identity, Types.WINBIO_BIOMETRIC_SUBTYPE SubFactor, WINBIO_VERIFY_CALLBACK VarifyCallback, IntPtr VerifyCallbackContext);
 
 
         /// <summary>
@@ -121,13 +121,13 @@ namespace winbioclasses
         /// Enumerates the winbio enrollments.
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioEnumEnrollments(IntPtr SessionHandle, uint UnitId, ref Types.WINBIO_IDENTITY Identity, ref IntPtr SubFactorArray, ref int SubFactorCount);
+        public static extern uint WinBioEnumEnrollments(IntPtr SessionHandle, uint UnitId, ref Types.WINBIO_IDENTITY Identity, ref IntPtr SubFactorArray, ref IntPtr SubFactorCount);
 
         /// <summary>
         /// Return unit schema information about biometric unit and number of such biometric units in the system.
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioEnumBiometricUnits(Types.WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr unitSchema, ref int unitCount);
+        public static extern uint WinBioEnumBiometricUnits(Types.WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr unitSchema, ref IntPtr unitCount);
 
         /// <summary>
         /// Cancels the ongoing operation.
@@ -139,7 +139,7 @@ namespace winbioclasses
         /// Enumerates the biometric database.
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioEnumDatabases(Types.WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr storageSchema, ref int storagetCount);
+        public static extern uint WinBioEnumDatabases(Types.WINBIO_BIOMETRIC_TYPE Factor, ref IntPtr storageSchema, ref IntPtr storagetCount);
 
         /// <summary>
         /// Logs on the identified user in the session.
@@ -157,7 +157,7 @@ namespace winbioclasses
         /// Removes the registered event monitoring.
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioUnRegisterEventMonitor(IntPtr SessionHandle);
+        public static extern uint WinBioUnregisterEventMonitor(IntPtr SessionHandle);
 
         /// <summary>
         /// Locks the unit.
@@ -185,7 +185,7 @@ namespace winbioclasses
         /// <summary>
         /// The winbio callback for the identification being completed.
         /// </summary>
-        public delegate void WINBIO_IDENTIFY_CALLBACK(IntPtr IdentifyCallbackContext, Int32 OperationStatus, uint UnitId, Types.WINBIO_IDENTITY Identity, Types.WINBIO_BIOMETRIC_SUBTYPE SubFactor, Types.WINBIO_REJECT_DETAIL RejectDetail);
+        public delegate void WINBIO_IDENTIFY_CALLBACK(IntPtr IdentifyCallbackContext, Int32 OperationStatus, uint UnitId, ref Types.WINBIO_IDENTITY Identity, Types.WINBIO_BIOMETRIC_SUBTYPE SubFactor, Types.WINBIO_REJECT_DETAIL RejectDetail);
 
         /// <summary>
         /// Winbio callback for locating a sensor.
@@ -195,7 +195,7 @@ namespace winbioclasses
         /// <summary>
         /// Winbio callback for verification.
         /// </summary>
-        public delegate void WINBIO_VERIFY_CALLBACK(IntPtr VerifyCallbackContext, Int32 OperationStatus, uint UnitId, bool match, Types.WINBIO_REJECT_DETAIL RejectDetail);
+        public delegate void WINBIO_VERIFY_CALLBACK(IntPtr VerifyCallbackContext, Int32 OperationStatus, uint UnitId, [MarshalAs(UnmanagedType.U1)] bool match, Types.WINBIO_REJECT_DETAIL RejectDetail);
 
     }
 }

@@ -223,11 +223,14 @@ namespace winbioclasses
         {
             IntPtr units = IntPtr.Zero;
             int unitCount = 0;
+            // SIZE_T, pointer-sized, as the native call writes the count
+            IntPtr unitCountSize = IntPtr.Zero;
             uint resulttemp = 0;
             
             try
             {
-                resulttemp = WinBioAPIS.WinBioEnumBiometricUnits(WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FINGERPRINT, ref units, ref unitCount);
+                resulttemp = WinBioAPIS.WinBioEnumBiometricUnits(WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FINGERPRINT, ref units, ref unitCountSize);
+                unitCount = unitCountSize.ToInt32();
                 if ((resulttemp == WinBioConstants.ERROR_SUCCESS) && (units != IntPtr.Zero) && (unitCount > 0))
                 {
                     BioSensorInfo[] pUnitSchemata = new BioSensorInfo[unitCount];
@@ -242,15 +245,22 @@ namespace winbioclasses
 
                         unitid_global = pUnitSchemata[i]._UnitId;
                     }
-                    // Final results of the biometric unit enumeration were not 0, so we need to free the WinBio buffer.
-                    WinBioAPIS.WinBioFree(units);
-                    // Cleared after WinBioFree so the buffer cannot be used again.
-                    units = IntPtr.Zero;
                 }
             }
             catch (Exception ex)
             {
                 NativeAPIs.OutputDebugString("Exception caught in BioControl, get sensors: " + ex.Message);
+            }
+            finally
+            {
+                // The WinBio buffer is freed whenever the call set it, also with a count of 0 or
+                // after a parsing error.
+                if (units != IntPtr.Zero)
+                {
+                    WinBioAPIS.WinBioFree(units);
+                    // Cleared after WinBioFree so the buffer cannot be used again.
+                    units = IntPtr.Zero;
+                }
             }
             return unitCount;
         }
