@@ -90,3 +90,9 @@ BOOL SetupDiGetDeviceInterfaceDetail(HANDLE device_set, const SP_DEVICE_INTERFAC
         device->DevInst = (uint32_t)(i + 1) | DEVNODE_CHILD;
     return TRUE;
 }
+
+BOOL SetupDiDestroyDeviceInfoList(HANDLE device_set)
+{
+    free(device_set);
+    return TRUE;
+}

@@ -182,6 +182,7 @@ namespace BioControl
                 {
                     NativeAPIs.OutputDebugString("Exception Caught in BioControl while get device info: "+ex.Message);
                 }
+                NativeAPIs.SetupDiDestroyDeviceInfoList(hDevInfo);
             }
             return (index-1);
         }
@@ -273,6 +274,10 @@ namespace BioControl
                     // DEVICE_NOTIFY_ALL_INTERFACE_CLASSES makes Windows ignore the class GUID in
                     // the filter, so arrivals and removals of every interface class reach WndProc.
                     NativeAPIs.RegisterDeviceNotification(_windowHandle, devBroadcastDeviceInterface, DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
+                    // The filter is read during the call only, so its copy and the string in it
+                    // are released here.
+                    Marshal.DestroyStructure(devBroadcastDeviceInterface, typeof(DEV_BRODCAST_DEVICEINTERFACE));
+                    Marshal.FreeHGlobal(devBroadcastDeviceInterface);
 
                     _lock.AcquireWriterLock(-1);
                     _messageSet[messageID] = true;
@@ -316,11 +321,11 @@ namespace BioControl
 
                             // Arrival fires for any interface class, so the present count is taken
                             // again. The LED is set only when none were known before and at least
-                            // zero are now present, in effect when deviceCount is 0.
+                            // one is now present.
                             if (m.WParam.ToInt32() == (Int32)DBT_DEVICE_ARRIVAL)
                             {
                                 uint device = ManageEvents.GetDeviceByName();
-                                if (TouchControl.deviceCount <= device && TouchControl.deviceCount == 0)
+                                if (TouchControl.deviceCount < device && TouchControl.deviceCount == 0)
                                 {
                                     NativeAPIs.OutputDebugString("BioControl: Fabrikam Biometric sensor arrived event");
                                     winbioclasses.Functions.ConfigLED(TouchControl.hSession, winbioclasses.Functions.HP_SENSOR_LED_STATE_IDLE);
@@ -347,7 +352,7 @@ namespace BioControl
                             // A nonzero lParam carries end-session flags such as logoff, and only
                             // then is the LED set to active. When lParam is zero the LED is left
                             // as it is.
-                            if (m.LParam.ToInt32() != 0) 
+                            if (m.LParam.ToInt64() != 0) 
                             {
                                 winbioclasses.Functions.ConfigLED(TouchControl.hSession, winbioclasses.Functions.HP_SENSOR_LED_STATE_ACTIVE);
                                 NativeAPIs.OutputDebugString("BioControl: LED Active in QueryEndSession");

@@ -145,7 +145,8 @@ namespace winbioclasses
                     uint tokenInformationLen = 0;
                     // This first call passes a zero-length buffer only to learn the required size.
                     // Its result is not checked.
-                    NativeAPIs.GetTokenInformation(System.Security.Principal.WindowsIdentity.GetCurrent().Token, (uint)NativeAPIs.TOKEN_INFORMATION_CLASS.TokenUser, IntPtr.Zero, tokenInformationLen, out tokenInformationLen);
+                    using (System.Security.Principal.WindowsIdentity currentIdentity = System.Security.Principal.WindowsIdentity.GetCurrent())
+                        NativeAPIs.GetTokenInformation(currentIdentity.Token, (uint)NativeAPIs.TOKEN_INFORMATION_CLASS.TokenUser, IntPtr.Zero, tokenInformationLen, out tokenInformationLen);
 
                     IntPtr interPtr = Marshal.AllocHGlobal((int)tokenInformationLen);
                     if (NativeAPIs.GetTokenInformation(tokenProc, (uint)NativeAPIs.TOKEN_INFORMATION_CLASS.TokenUser, interPtr, tokenInformationLen, out tokenInformationLen) == true)
@@ -158,6 +159,7 @@ namespace winbioclasses
                         winbioIdentity.AccountSid.Size = NativeAPIs.GetLengthSid(tokyUser.User.Sid);
                         winbioIdentity.Type = WINBIO_IDENTITY_TYPE.WINBIO_ID_TYPE_SID;
                     }
+                    Marshal.FreeHGlobal(interPtr);
                 }
                 // The token handle is closed whether or not the token query succeeded.
                 if (tokenProc != IntPtr.Zero)
