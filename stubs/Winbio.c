@@ -291,7 +291,7 @@ int32_t WinBioUnlockUnit(HANDLE session, uint32_t unit)
 
 int32_t WinBioControlUnit(HANDLE session, uint32_t unit, uint32_t component, uint32_t control_code,
                           const uint8_t *send, int32_t send_size, uint8_t *receive, int32_t receive_size,
-                          int32_t *received, uint32_t *operation_status)
+                          size_t *received, uint32_t *operation_status)
 {
     session_t *s = session;
     uint32_t value = 0;

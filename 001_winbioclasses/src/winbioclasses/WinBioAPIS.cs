@@ -175,7 +175,7 @@ namespace winbioclasses
         /// Controls the unit
         /// </summary>
         [DllImport("Winbio.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern uint WinBioControlUnit(IntPtr SessionHandle, uint UnitId, winbiowrapper.Types.WINBIO_COMPONENT Component, uint ControlCode, IntPtr SendBuffer, Int32 SendBufferSize, IntPtr ReceiveBuffer, Int32 ReceiveBufferSize, ref int ReceiveDataSize, ref uint OperationStatus);
+        public static extern uint WinBioControlUnit(IntPtr SessionHandle, uint UnitId, winbiowrapper.Types.WINBIO_COMPONENT Component, uint ControlCode, IntPtr SendBuffer, Int32 SendBufferSize, IntPtr ReceiveBuffer, Int32 ReceiveBufferSize, ref IntPtr ReceiveDataSize, ref uint OperationStatus);
 
         /// <summary>
         /// The winbio callback for the event being received

@@ -183,7 +183,8 @@ namespace winbioclasses
         {
             /* Indicator Control codes*/
             uint unitId = 0;
-            int indicatorsSize = 0;
+            // SIZE_T, pointer-sized, as the native call writes the received size
+            IntPtr indicatorsSize = IntPtr.Zero;
             uint readSize = 0;
             uint ppPayloadReturned = 0;
             uint newstate = newState;
